@@ -1,0 +1,26 @@
+#region Using Statements
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+#endregion
+
+namespace Spacewar
+{
+    /// <summary>
+    /// Enumeration type used to access the Basiceffect
+    /// objects in the BasicEffectShapes array held in the
+    /// SpacewarGame class.
+    /// </summary>
+    public enum BasicEffectShapes
+    {
+        Ship,
+        Asteroid,
+        Projectile,
+        Weapon,
+        Toung,
+    };
+}

@@ -1,0 +1,24 @@
+#region Using Statements
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+#endregion
+
+namespace Spacewar
+{
+    /// <summary>
+    /// Enumeration type used to describe the projectiles
+    /// </summary>
+    public enum ProjectileType
+    {
+        Peashooter,
+        MachineGun,
+        DoubleMachineGun,
+        Rocket,
+        BFG
+    };
+}
