@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 namespace Spacewar
@@ -14,6 +15,21 @@ namespace Spacewar
         //--------------------------------------------------------------------------------
         public string MediaPath = @"content\";
         public string WindowTitle = "MaxTheFrog";
+        /// <summary>
+        /// The pull on a falling fly is GravityStrength / distance^1.7, at most 100 a step, and
+        /// builds up while the fly falls.
+        /// </summary>
+        public float GravityStrength = 100000f;
+        public float FrictionFactor = 0.1f;
+        public float MaxSpeed = 200f;
+        public float ShipRecoveryTime = 3f;
+        /// <summary>
+        /// Indexed by LightingType: the in-game lights, then the menu lights.
+        /// </summary>
+        public ShipLighting[] ShipLights = new ShipLighting[] {
+            new ShipLighting(new Vector4(0.3f, 0.3f, 0.3f, 1), new Vector4(0.5f, 0.5f, -1, 0), new Vector4(0.8f, 0.8f, 0.7f, 1), new Vector4(0, 0, 300, 1), new Vector4(0.4f, 0.4f, 0.4f, 1), 0.5f),
+            new ShipLighting(new Vector4(0.5f, 0.5f, 0.5f, 1), new Vector4(0, 0, -1, 0), new Vector4(1, 1, 1, 1), new Vector4(0, 0, 300, 1), new Vector4(0.2f, 0.2f, 0.2f, 1), 0.2f)
+        };
         /// <summary>
         /// Kept apart from Levels.Length. The table below has 41 rows, so adding or removing a row
         /// means changing this count too.
@@ -148,6 +164,29 @@ namespace Spacewar
             System.IO.Stream stream = System.IO.File.OpenRead(filename);
             XmlSerializer serializer = new XmlSerializer(typeof(GameSettings));
             return (GameSettings)serializer.Deserialize(stream);
+        }
+        /// <summary>
+        /// The lights a shader is given: an ambient colour, one directional light and one point
+        /// light.
+        /// </summary>
+        public struct ShipLighting
+        {
+            public Vector4 Ambient;
+            public Vector4 DirectionalDirection;
+            public Vector4 DirectionalColor;
+            public Vector4 PointPosition;
+            public Vector4 PointColor;
+            public float PointFactor;
+
+            public ShipLighting(Vector4 ambient, Vector4 directionalDirection, Vector4 directionalColor, Vector4 pointPosition, Vector4 pointColor, float pointFactor)
+            {
+                Ambient = ambient;
+                DirectionalDirection = directionalDirection;
+                DirectionalColor = directionalColor;
+                PointPosition = pointPosition;
+                PointColor = pointColor;
+                PointFactor = pointFactor;
+            }
         }
         /// <summary>
         /// A value type, so reading Levels[i] into a variable gives a copy, and edits to that copy

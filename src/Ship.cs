@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using XInput;
 using Xclna.Xna.Animation;
 
 namespace Spacewar
@@ -86,7 +85,7 @@ namespace Spacewar
                 IGraphicsDeviceService service = (IGraphicsDeviceService)game.Services.GetService(typeof(IGraphicsDeviceService));
                 batch = new SpriteBatch(service.GraphicsDevice);
             }
-            if (shipNumber == ShipClass.Dagger) // initialize the array bounding shapes
+            if (shipNumber == ShipClass.Pencil) // initialize the array bounding shapes
                 extendedExtent = new Vector3[2];
             
             toung = new Toung(game, initialPosition);

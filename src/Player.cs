@@ -1,0 +1,11 @@
+namespace Spacewar
+{
+    /// <summary>
+    /// What the game keeps of a player between levels.
+    /// </summary>
+    public class Player
+    {
+        public int Health;
+        public int Cash;
+    }
+}

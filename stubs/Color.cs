@@ -1,0 +1,83 @@
+// Stand-in for XNA 3.1's Microsoft.Xna.Framework.Graphics.Color (kept in Microsoft.Xna.Framework here): only the members this game calls.
+using System;
+
+namespace Microsoft.Xna.Framework
+{
+    [Serializable]
+    public struct Color
+    {
+        private byte r;
+        private byte g;
+        private byte b;
+        private byte a;
+
+        public Color(int r, int g, int b)
+            : this(r, g, b, 255)
+        {
+        }
+
+        public Color(int r, int g, int b, int a)
+        {
+            this.r = (byte)Math.Clamp(r, 0, 255);
+            this.g = (byte)Math.Clamp(g, 0, 255);
+            this.b = (byte)Math.Clamp(b, 0, 255);
+            this.a = (byte)Math.Clamp(a, 0, 255);
+        }
+
+        public Color(Vector4 rgba)
+        {
+            r = (byte)Math.Round(Math.Clamp(rgba.X, 0f, 1f) * 255f);
+            g = (byte)Math.Round(Math.Clamp(rgba.Y, 0f, 1f) * 255f);
+            b = (byte)Math.Round(Math.Clamp(rgba.Z, 0f, 1f) * 255f);
+            a = (byte)Math.Round(Math.Clamp(rgba.W, 0f, 1f) * 255f);
+        }
+
+        public Color(Vector3 rgb)
+            : this(new Vector4(rgb, 1f))
+        {
+        }
+
+        public byte R { get { return r; } }
+        public byte G { get { return g; } }
+        public byte B { get { return b; } }
+        public byte A { get { return a; } }
+
+        public static Color White { get { return new Color(255, 255, 255, 255); } }
+        public static Color Black { get { return new Color(0, 0, 0, 255); } }
+        public static Color Red { get { return new Color(255, 0, 0, 255); } }
+        public static Color Green { get { return new Color(0, 128, 0, 255); } }
+        public static Color Blue { get { return new Color(0, 0, 255, 255); } }
+        public static Color Yellow { get { return new Color(255, 255, 0, 255); } }
+        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
+
+        public Vector4 ToVector4()
+        {
+            return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f);
+        }
+
+        public static bool operator ==(Color x, Color y)
+        {
+            return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
+        }
+
+        public static bool operator !=(Color x, Color y)
+        {
+            return !(x == y);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Color && this == (Color)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)((uint)a << 24 | (uint)r << 16 | (uint)g << 8 | b);
+        }
+
+        public override string ToString()
+        {
+            return "{R:" + r + " G:" + g + " B:" + b + " A:" + a + "}";
+        }
+    }
+}

@@ -1,0 +1,358 @@
+// Stand-in for XNA 3.1's renderer (Microsoft.Xna.Framework.Graphics): nothing is drawn. Devices,
+// states, buffers, effects, models and textures keep what the game sets on them; a lookup of an
+// effect parameter or a model bone by name gives one for any name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.Xna.Framework.Graphics
+{
+    public interface IGraphicsDeviceService
+    {
+        GraphicsDevice GraphicsDevice { get; }
+    }
+
+    public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
+    public enum BufferUsage { None, Points, WriteOnly }
+    public enum IndexElementSize { SixteenBits, ThirtyTwoBits }
+    public enum SurfaceFormat { Color, Vector2, Vector4, Single }
+    public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
+    public enum Blend { Zero, One, SourceAlpha, InverseSourceAlpha, DestinationAlpha, InverseDestinationAlpha }
+    public enum BlendFunction { Add, Subtract, ReverseSubtract, Min, Max }
+    public enum CompareFunction { Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
+    public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color }
+    public enum VertexElementMethod { Default }
+    public enum VertexElementUsage { Position, Color, TextureCoordinate, Normal, PointSize }
+
+    /// <summary>The base of what a device holds; Name is the asset name content was loaded under.</summary>
+    public class GraphicsResource : IDisposable
+    {
+        public string Name = "";
+        public bool IsDisposed;
+
+        public void Dispose()
+        {
+            IsDisposed = true;
+        }
+    }
+
+    public class RenderState
+    {
+        public bool DepthBufferEnable = true;
+        public bool DepthBufferWriteEnable = true;
+        public CullMode CullMode = CullMode.CullCounterClockwiseFace;
+        public bool PointSpriteEnable;
+        public float PointSize = 1;
+        public bool AlphaBlendEnable;
+        public BlendFunction AlphaBlendOperation;
+        public Blend SourceBlend = Blend.One;
+        public Blend DestinationBlend = Blend.Zero;
+        public bool SeparateAlphaBlendEnabled;
+        public bool AlphaTestEnable;
+        public CompareFunction AlphaFunction = CompareFunction.Always;
+        public int ReferenceAlpha;
+    }
+
+    public class PresentationParameters
+    {
+        public SurfaceFormat BackBufferFormat = SurfaceFormat.Color;
+    }
+
+    public class VertexStream
+    {
+        public VertexBuffer VertexBuffer;
+        public int OffsetInBytes;
+        public int VertexStride;
+
+        public void SetSource(VertexBuffer buffer, int offsetInBytes, int vertexStride)
+        {
+            VertexBuffer = buffer;
+            OffsetInBytes = offsetInBytes;
+            VertexStride = vertexStride;
+        }
+    }
+
+    public class VertexStreamCollection
+    {
+        private VertexStream[] streams = { new VertexStream(), new VertexStream() };
+
+        public VertexStream this[int index] { get { return streams[index]; } }
+    }
+
+    public class GraphicsDevice
+    {
+        private RenderState renderState = new RenderState();
+        private PresentationParameters presentationParameters = new PresentationParameters();
+        private VertexStreamCollection vertices = new VertexStreamCollection();
+        private RenderTarget2D[] renderTargets = new RenderTarget2D[4];
+
+        public VertexDeclaration VertexDeclaration;
+        public IndexBuffer Indices;
+
+        public RenderState RenderState { get { return renderState; } }
+        public PresentationParameters PresentationParameters { get { return presentationParameters; } }
+        public VertexStreamCollection Vertices { get { return vertices; } }
+
+        public void SetRenderTarget(int index, RenderTarget2D target)
+        {
+            renderTargets[index] = target;
+        }
+
+        public RenderTarget2D GetRenderTarget(int index)
+        {
+            return renderTargets[index];
+        }
+
+        public void DrawPrimitives(PrimitiveType type, int startVertex, int primitiveCount) { }
+        public void DrawIndexedPrimitives(PrimitiveType type, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primitiveCount) { }
+        public void DrawUserPrimitives<T>(PrimitiveType type, T[] vertexData, int vertexOffset, int primitiveCount) { }
+    }
+
+    public class Texture : GraphicsResource { }
+    public class Texture2D : Texture { }
+    public class TextureCube : Texture { }
+
+    public class RenderTarget2D : GraphicsResource
+    {
+        private Texture2D texture = new Texture2D();
+
+        public RenderTarget2D(GraphicsDevice device, int width, int height, int mipLevels, SurfaceFormat format)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public int Width;
+        public int Height;
+
+        public Texture2D GetTexture()
+        {
+            return texture;
+        }
+    }
+
+    public struct VertexElement
+    {
+        public short Stream;
+        public short Offset;
+        public VertexElementFormat VertexElementFormat;
+        public VertexElementMethod VertexElementMethod;
+        public VertexElementUsage VertexElementUsage;
+        public byte UsageIndex;
+
+        public VertexElement(short stream, short offset, VertexElementFormat format, VertexElementMethod method, VertexElementUsage usage, byte usageIndex)
+        {
+            Stream = stream;
+            Offset = offset;
+            VertexElementFormat = format;
+            VertexElementMethod = method;
+            VertexElementUsage = usage;
+            UsageIndex = usageIndex;
+        }
+    }
+
+    public class VertexDeclaration : GraphicsResource
+    {
+        public VertexElement[] Elements;
+
+        public VertexDeclaration(GraphicsDevice device, VertexElement[] elements)
+        {
+            Elements = elements;
+        }
+    }
+
+    /// <summary>Keeps a copy of the last data set on it.</summary>
+    public class VertexBuffer : GraphicsResource
+    {
+        public Array Data;
+
+        public VertexBuffer(GraphicsDevice device, int sizeInBytes, BufferUsage usage) { }
+        public VertexBuffer(GraphicsDevice device, Type vertexType, int elementCount, BufferUsage usage) { }
+
+        public void SetData<T>(T[] data)
+        {
+            Data = (T[])data.Clone();
+        }
+    }
+
+    public class IndexBuffer : GraphicsResource
+    {
+        public Array Data;
+
+        public IndexBuffer(GraphicsDevice device, int sizeInBytes, BufferUsage usage, IndexElementSize elementSize) { }
+
+        public void SetData<T>(T[] data)
+        {
+            Data = (T[])data.Clone();
+        }
+    }
+
+    public struct VertexPositionColor
+    {
+        public Vector3 Position;
+        public Color Color;
+
+        public VertexPositionColor(Vector3 position, Color color)
+        {
+            Position = position;
+            Color = color;
+        }
+
+        public static readonly VertexElement[] VertexElements =
+        {
+            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+            new VertexElement(0, 12, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0)
+        };
+
+        public static int SizeInBytes { get { return 16; } }
+    }
+
+    public struct VertexPositionNormalTexture
+    {
+        public Vector3 Position;
+        public Vector3 Normal;
+        public Vector2 TextureCoordinate;
+
+        public VertexPositionNormalTexture(Vector3 position, Vector3 normal, Vector2 textureCoordinate)
+        {
+            Position = position;
+            Normal = normal;
+            TextureCoordinate = textureCoordinate;
+        }
+
+        public static readonly VertexElement[] VertexElements =
+        {
+            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+            new VertexElement(0, 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
+            new VertexElement(0, 24, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0)
+        };
+
+        public static int SizeInBytes { get { return 32; } }
+    }
+
+    /// <summary>Holds the last value set, whatever its type.</summary>
+    public class EffectParameter
+    {
+        public object Value;
+
+        public void SetValue(bool value) { Value = value; }
+        public void SetValue(float value) { Value = value; }
+        public void SetValue(Vector2 value) { Value = value; }
+        public void SetValue(Vector3 value) { Value = value; }
+        public void SetValue(Vector4 value) { Value = value; }
+        public void SetValue(Matrix value) { Value = value; }
+        public void SetValue(Matrix[] value) { Value = value; }
+        public void SetValue(Texture value) { Value = value; }
+    }
+
+    public class EffectParameterCollection
+    {
+        private Dictionary<string, EffectParameter> parameters = new Dictionary<string, EffectParameter>();
+
+        public EffectParameter this[string name]
+        {
+            get
+            {
+                EffectParameter parameter;
+                if (!parameters.TryGetValue(name, out parameter))
+                {
+                    parameter = new EffectParameter();
+                    parameters.Add(name, parameter);
+                }
+                return parameter;
+            }
+        }
+    }
+
+    public class EffectPass
+    {
+        public void Begin() { }
+        public void End() { }
+    }
+
+    public class EffectPassCollection : IEnumerable<EffectPass>
+    {
+        private List<EffectPass> passes = new List<EffectPass> { new EffectPass(), new EffectPass(), new EffectPass() };
+
+        public EffectPass this[int index] { get { return passes[index]; } }
+        public IEnumerator<EffectPass> GetEnumerator() { return passes.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class EffectTechnique
+    {
+        private EffectPassCollection passes = new EffectPassCollection();
+
+        public EffectPassCollection Passes { get { return passes; } }
+    }
+
+    public class Effect : GraphicsResource
+    {
+        private EffectParameterCollection parameters = new EffectParameterCollection();
+        private EffectTechnique[] techniques = { new EffectTechnique() };
+
+        public EffectParameterCollection Parameters { get { return parameters; } }
+        public EffectTechnique[] Techniques { get { return techniques; } }
+        public EffectTechnique CurrentTechnique { get { return techniques[0]; } }
+
+        public void Begin() { }
+        public void End() { }
+        public void CommitChanges() { }
+    }
+
+    public class ModelBone
+    {
+        public string Name;
+        public Matrix Transform = Matrix.Identity;
+    }
+
+    public class ModelBoneCollection
+    {
+        private Dictionary<string, ModelBone> bones = new Dictionary<string, ModelBone>();
+
+        public ModelBone this[string name]
+        {
+            get
+            {
+                ModelBone bone;
+                if (!bones.TryGetValue(name, out bone))
+                {
+                    bone = new ModelBone { Name = name };
+                    bones.Add(name, bone);
+                }
+                return bone;
+            }
+        }
+    }
+
+    public class ModelMeshPart
+    {
+        public Effect Effect;
+    }
+
+    public class ModelMesh
+    {
+        public List<ModelMeshPart> MeshParts = new List<ModelMeshPart>();
+
+        public IEnumerable<Effect> Effects
+        {
+            get
+            {
+                foreach (ModelMeshPart part in MeshParts)
+                    yield return part.Effect;
+            }
+        }
+
+        public void Draw() { }
+    }
+
+    /// <summary>A blank model: no meshes, and a bone for any name asked for.</summary>
+    public class Model
+    {
+        private ModelBoneCollection bones = new ModelBoneCollection();
+
+        public string Name = "";
+        public List<ModelMesh> Meshes = new List<ModelMesh>();
+        public ModelBoneCollection Bones { get { return bones; } }
+    }
+}
