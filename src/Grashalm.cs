@@ -276,12 +276,14 @@ namespace Spacewar
 
                     if (i == 0)
                     {
+                        // The edge row is offset sideways and lowered like the fourth vertex;
+                        // the middle row is not lowered.
                         if (j == m - 2)
                             basisPos = position +
-                            RotatePointOnZAxis(new Vector3(i * vd, 0, q - 4f), rotationZ + 1.57075f);
+                            RotatePointOnZAxis(new Vector3(i * vd, (1f) * zenith.Length() / 19f, q - 4f), rotationZ + 1.57075f);
                         else
                             basisPos = position +
-                            RotatePointOnZAxis(new Vector3(i * vd, 0, q - 4f), rotationZ + 1.57075f);
+                            RotatePointOnZAxis(new Vector3(i * vd, 0, q), rotationZ + 1.57075f);
                         Vector2 textCoords = new Vector2(i * vd, (j + 1) * vd);
                         vertexData[0][third] = new VertexPositionNormalTexture(basisPos, normal, textCoords);
                     }
@@ -356,13 +358,13 @@ namespace Spacewar
 
         protected void CalculateNormals()
         {
-            // Rows are reset with the stride n - 1 rather than n, so these loops reach the same
-            // vertices as the accumulation loop only where the two strides overlap.
-            for (int i = 0; i < m - 1; i++)
+            // Every vertex, index i * n + j over all m rows and n columns, is reset before the
+            // face normals are summed up.
+            for (int i = 0; i < m; i++)
             {
-                for (int j = 0; j < n - 1; j++)
+                for (int j = 0; j < n; j++)
                 {
-                    vertexData[currentBuffNumber][i * (n - 1) + j].Normal = new Vector3(0, 0, 0);
+                    vertexData[currentBuffNumber][i * n + j].Normal = new Vector3(0, 0, 0);
                 }
             }
 
@@ -395,11 +397,11 @@ namespace Spacewar
                 }
             }
 
-            for (int i = 0; i < m-1; i++)
+            for (int i = 0; i < m; i++)
             {
-                for (int j = 0; j < n-1; j++)
+                for (int j = 0; j < n; j++)
                 {
-                    vertexData[currentBuffNumber][i * (n - 1) + j].Normal.Normalize();
+                    vertexData[currentBuffNumber][i * n + j].Normal.Normalize();
                 }
             }
 

@@ -336,7 +336,7 @@ namespace Spacewar
             stiffness = NormalToAmpScale(water.GetVertexNormal(25, 46), grashalm7.rotationZ);
             grashalm7.Push(stiffness.X, stiffness.Y);
 
-            stiffness = NormalToAmpScale(water.GetVertexNormal(60, 2), grashalm8.rotationZ);
+            stiffness = NormalToAmpScale(water.GetVertexNormal(60, 3), grashalm8.rotationZ);
             grashalm8.Push(stiffness.X, stiffness.Y);
 
             //Aim

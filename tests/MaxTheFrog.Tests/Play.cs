@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -24,7 +25,7 @@ namespace MaxTheFrog.Tests
             TitleScreen.currentDialog = Dialogs.MAIN;
             TitleScreen.oldDialog = Dialogs.MAIN;
             TitleScreen.selectTime = System.TimeSpan.Zero;
-            Clock.assignablePearls.Clear();
+            Spacewar.Clock.assignablePearls.Clear();
             Guide.SimulateTrialMode = true;
             Guide.MarketplaceRequests.Clear();
             for (PlayerIndex p = PlayerIndex.One; p <= PlayerIndex.Four; p++)
@@ -33,6 +34,30 @@ namespace MaxTheFrog.Tests
             Keyboard.QueueLine("");
             game.Tick();
             return game;
+        }
+
+        /// <summary>Starts the game and plays level GameLevel from the title's PLAY GAME.</summary>
+        public static SpacewarGame StartLevel()
+        {
+            SpacewarGame game = Start();
+            Press(game, "V");
+            return game;
+        }
+
+        public static Clock Clock()
+        {
+            return (Clock)SpacewarGame.ship1.Parent;
+        }
+
+        public static Chain Chain(int index)
+        {
+            return (Chain)Clock()[index];
+        }
+
+        /// <summary>A private field of the game's own code.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         /// <summary>What the last frame drew.</summary>
