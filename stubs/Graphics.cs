@@ -72,18 +72,11 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class VertexStreamCollection
-    {
-        private VertexStream[] streams = { new VertexStream(), new VertexStream() };
-
-        public VertexStream this[int index] { get { return streams[index]; } }
-    }
-
     public class GraphicsDevice
     {
         private RenderState renderState = new RenderState();
         private PresentationParameters presentationParameters = new PresentationParameters();
-        private VertexStreamCollection vertices = new VertexStreamCollection();
+        private VertexStream[] vertices = { new VertexStream(), new VertexStream() };
         private RenderTarget2D[] renderTargets = new RenderTarget2D[4];
 
         public VertexDeclaration VertexDeclaration;
@@ -91,7 +84,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public RenderState RenderState { get { return renderState; } }
         public PresentationParameters PresentationParameters { get { return presentationParameters; } }
-        public VertexStreamCollection Vertices { get { return vertices; } }
+        public VertexStream[] Vertices { get { return vertices; } }
 
         public void SetRenderTarget(int index, RenderTarget2D target)
         {
@@ -245,23 +238,27 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Texture value) { Value = value; }
     }
 
-    public class EffectParameterCollection
+    /// <summary>Gives an item for any name asked for, made the first time that name is asked for.</summary>
+    public class NamedCollection<T> : IEnumerable<T> where T : new()
     {
-        private Dictionary<string, EffectParameter> parameters = new Dictionary<string, EffectParameter>();
+        private Dictionary<string, T> items = new Dictionary<string, T>();
 
-        public EffectParameter this[string name]
+        public T this[string name]
         {
             get
             {
-                EffectParameter parameter;
-                if (!parameters.TryGetValue(name, out parameter))
+                T item;
+                if (!items.TryGetValue(name, out item))
                 {
-                    parameter = new EffectParameter();
-                    parameters.Add(name, parameter);
+                    item = new T();
+                    items.Add(name, item);
                 }
-                return parameter;
+                return item;
             }
         }
+
+        public IEnumerator<T> GetEnumerator() { return items.Values.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class EffectPass
@@ -270,28 +267,19 @@ namespace Microsoft.Xna.Framework.Graphics
         public void End() { }
     }
 
-    public class EffectPassCollection : IEnumerable<EffectPass>
-    {
-        private List<EffectPass> passes = new List<EffectPass> { new EffectPass(), new EffectPass(), new EffectPass() };
-
-        public EffectPass this[int index] { get { return passes[index]; } }
-        public IEnumerator<EffectPass> GetEnumerator() { return passes.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
-
     public class EffectTechnique
     {
-        private EffectPassCollection passes = new EffectPassCollection();
+        private EffectPass[] passes = { new EffectPass(), new EffectPass(), new EffectPass() };
 
-        public EffectPassCollection Passes { get { return passes; } }
+        public EffectPass[] Passes { get { return passes; } }
     }
 
     public class Effect : GraphicsResource
     {
-        private EffectParameterCollection parameters = new EffectParameterCollection();
+        private NamedCollection<EffectParameter> parameters = new NamedCollection<EffectParameter>();
         private EffectTechnique[] techniques = { new EffectTechnique() };
 
-        public EffectParameterCollection Parameters { get { return parameters; } }
+        public NamedCollection<EffectParameter> Parameters { get { return parameters; } }
         public EffectTechnique[] Techniques { get { return techniques; } }
         public EffectTechnique CurrentTechnique { get { return techniques[0]; } }
 
@@ -302,27 +290,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class ModelBone
     {
-        public string Name;
         public Matrix Transform = Matrix.Identity;
-    }
-
-    public class ModelBoneCollection
-    {
-        private Dictionary<string, ModelBone> bones = new Dictionary<string, ModelBone>();
-
-        public ModelBone this[string name]
-        {
-            get
-            {
-                ModelBone bone;
-                if (!bones.TryGetValue(name, out bone))
-                {
-                    bone = new ModelBone { Name = name };
-                    bones.Add(name, bone);
-                }
-                return bone;
-            }
-        }
     }
 
     public class ModelMeshPart
@@ -349,10 +317,10 @@ namespace Microsoft.Xna.Framework.Graphics
     /// <summary>A blank model: no meshes, and a bone for any name asked for.</summary>
     public class Model
     {
-        private ModelBoneCollection bones = new ModelBoneCollection();
+        private NamedCollection<ModelBone> bones = new NamedCollection<ModelBone>();
 
         public string Name = "";
         public List<ModelMesh> Meshes = new List<ModelMesh>();
-        public ModelBoneCollection Bones { get { return bones; } }
+        public NamedCollection<ModelBone> Bones { get { return bones; } }
     }
 }
