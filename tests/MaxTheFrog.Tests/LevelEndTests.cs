@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Spacewar;
 using Xunit;
 
@@ -66,6 +67,32 @@ namespace MaxTheFrog.Tests
             Assert.False(last.victoryMusic.IsPlaying);
             Play.Wait(game, 1);
             Assert.Contains("MAIN MENU", Play.Frame());
+        }
+
+        [Fact]
+        public void FireworksFlyOutFadeAndEnd()
+        {
+            SpacewarGame game = Play.StartLevel();
+            LevelScreen level = (LevelScreen)SpacewarGame.currentScreen;
+            ExplosionParticles burst = level.exploParticles[0];
+            Vector3 centre = new Vector3(0, 0, 40);
+            burst.CreateExplosion(centre, 400, 500, 15, 500, "textures\\flareRed", true);
+            Play.Wait(game, 1);
+
+            AimingParticles.SpriteVertex[] sprites = Play.Field<AimingParticles.SpriteVertex[]>(burst, "sprites");
+            Assert.Equal(500, sprites.Length);
+            // At most 400 units a second out, and 50 units sunk.
+            Assert.All(sprites, s => Assert.True((s.Position - centre).Length() < 450));
+            Assert.Contains(sprites, s => (s.Position - centre).Length() > 200);
+            Assert.All(sprites, s => Assert.InRange(s.Color.A, 1, 128));
+            Play.Wait(game, 1);
+            Assert.All(Play.Field<AimingParticles.SpriteVertex[]>(burst, "sprites"), s => Assert.Equal(0, s.Color.A));
+
+            Explosion explosion = Play.Field<Explosion[]>(level, "explosion")[0];
+            explosion.CreateExplosion(50, centre, new Vector3(0.1f), Vector3.Zero);
+            Play.Wait(game, 0.5);
+            Assert.Equal(centre, explosion.Position);
+            Assert.True(explosion.Scale.X > 2);
         }
 
         [Fact]

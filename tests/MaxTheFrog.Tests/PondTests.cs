@@ -33,6 +33,23 @@ namespace MaxTheFrog.Tests
         }
 
         [Fact]
+        public void FallingFliesLeaveATrailThatFades()
+        {
+            SpacewarGame game = Play.StartLevel();
+            TrailParticles trail = ((LevelScreen)SpacewarGame.currentScreen).trailParticles;
+            Pearl fly = (Pearl)Play.Chain(0)[0];
+            foreach (Pearl other in Play.Chain(0))
+                other.color = 1;
+            game.Tick();
+            game.Tick();
+
+            AimingParticles.SpriteVertex[] sprites = Play.Field<AimingParticles.SpriteVertex[]>(trail, "sprites");
+            Assert.Contains(sprites, s => s.Color.A > 0 && (s.Position - fly.Position).Length() < 20);
+            Play.Wait(game, 3);
+            Assert.All(Play.Field<AimingParticles.SpriteVertex[]>(trail, "sprites"), s => Assert.Equal(0, s.Color.A));
+        }
+
+        [Fact]
         public void WaterNormalsStandUpOnTheMovingSurface()
         {
             SpacewarGame game = Play.Start();
