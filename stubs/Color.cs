@@ -11,11 +11,6 @@ namespace Microsoft.Xna.Framework
         private byte b;
         private byte a;
 
-        public Color(int r, int g, int b)
-            : this(r, g, b, 255)
-        {
-        }
-
         public Color(int r, int g, int b, int a)
         {
             this.r = (byte)Math.Clamp(r, 0, 255);
@@ -32,28 +27,12 @@ namespace Microsoft.Xna.Framework
             a = (byte)Math.Round(Math.Clamp(rgba.W, 0f, 1f) * 255f);
         }
 
-        public Color(Vector3 rgb)
-            : this(new Vector4(rgb, 1f))
-        {
-        }
-
         public byte R { get { return r; } }
         public byte G { get { return g; } }
         public byte B { get { return b; } }
         public byte A { get { return a; } }
 
         public static Color White { get { return new Color(255, 255, 255, 255); } }
-        public static Color Black { get { return new Color(0, 0, 0, 255); } }
-        public static Color Red { get { return new Color(255, 0, 0, 255); } }
-        public static Color Green { get { return new Color(0, 128, 0, 255); } }
-        public static Color Blue { get { return new Color(0, 0, 255, 255); } }
-        public static Color Yellow { get { return new Color(255, 255, 0, 255); } }
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
-
-        public Vector4 ToVector4()
-        {
-            return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f);
-        }
 
         public static bool operator ==(Color x, Color y)
         {

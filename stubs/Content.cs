@@ -20,10 +20,6 @@ namespace Microsoft.Xna.Framework.Content
                 asset = new T();
                 if (asset is GraphicsResource)
                     ((GraphicsResource)asset).Name = assetName;
-                else if (asset is Model)
-                    ((Model)asset).Name = assetName;
-                else if (asset is SpriteFont)
-                    ((SpriteFont)asset).Name = assetName;
                 assets.Add(assetName, asset);
             }
             return (T)asset;

@@ -20,18 +20,14 @@ namespace Microsoft.Xna.Framework
 
     public class GameTime
     {
-        private TimeSpan totalRealTime, elapsedRealTime, totalGameTime, elapsedGameTime;
+        private TimeSpan totalGameTime, elapsedGameTime;
 
         public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
-            this.totalRealTime = totalRealTime;
-            this.elapsedRealTime = elapsedRealTime;
             this.totalGameTime = totalGameTime;
             this.elapsedGameTime = elapsedGameTime;
         }
 
-        public TimeSpan TotalRealTime { get { return totalRealTime; } }
-        public TimeSpan ElapsedRealTime { get { return elapsedRealTime; } }
         public TimeSpan TotalGameTime { get { return totalGameTime; } }
         public TimeSpan ElapsedGameTime { get { return elapsedGameTime; } }
     }

@@ -1,6 +1,6 @@
-// Stand-in for XNA 3.1's renderer (Microsoft.Xna.Framework.Graphics): nothing is drawn. Devices,
-// states, buffers, effects, models and textures keep what the game sets on them; a lookup of an
-// effect parameter or a model bone by name gives one for any name.
+// Stand-in for XNA 3.1's renderer (Microsoft.Xna.Framework.Graphics): nothing is drawn. The device
+// keeps its states and the vertex buffer set on each stream, a vertex buffer the data last set on
+// it; a lookup of an effect parameter or a model bone by name gives one for any name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,12 +28,8 @@ namespace Microsoft.Xna.Framework.Graphics
     public class GraphicsResource : IDisposable
     {
         public string Name = "";
-        public bool IsDisposed;
 
-        public void Dispose()
-        {
-            IsDisposed = true;
-        }
+        public void Dispose() { }
     }
 
     public class RenderState
@@ -61,14 +57,10 @@ namespace Microsoft.Xna.Framework.Graphics
     public class VertexStream
     {
         public VertexBuffer VertexBuffer;
-        public int OffsetInBytes;
-        public int VertexStride;
 
         public void SetSource(VertexBuffer buffer, int offsetInBytes, int vertexStride)
         {
             VertexBuffer = buffer;
-            OffsetInBytes = offsetInBytes;
-            VertexStride = vertexStride;
         }
     }
 
@@ -109,14 +101,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private Texture2D texture = new Texture2D();
 
-        public RenderTarget2D(GraphicsDevice device, int width, int height, int mipLevels, SurfaceFormat format)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public int Width;
-        public int Height;
+        public RenderTarget2D(GraphicsDevice device, int width, int height, int mipLevels, SurfaceFormat format) { }
 
         public Texture2D GetTexture()
         {
@@ -126,32 +111,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public struct VertexElement
     {
-        public short Stream;
-        public short Offset;
-        public VertexElementFormat VertexElementFormat;
-        public VertexElementMethod VertexElementMethod;
-        public VertexElementUsage VertexElementUsage;
-        public byte UsageIndex;
-
-        public VertexElement(short stream, short offset, VertexElementFormat format, VertexElementMethod method, VertexElementUsage usage, byte usageIndex)
-        {
-            Stream = stream;
-            Offset = offset;
-            VertexElementFormat = format;
-            VertexElementMethod = method;
-            VertexElementUsage = usage;
-            UsageIndex = usageIndex;
-        }
+        public VertexElement(short stream, short offset, VertexElementFormat format, VertexElementMethod method, VertexElementUsage usage, byte usageIndex) { }
     }
 
     public class VertexDeclaration : GraphicsResource
     {
-        public VertexElement[] Elements;
-
-        public VertexDeclaration(GraphicsDevice device, VertexElement[] elements)
-        {
-            Elements = elements;
-        }
+        public VertexDeclaration(GraphicsDevice device, VertexElement[] elements) { }
     }
 
     /// <summary>Keeps a copy of the last data set on it.</summary>
@@ -170,14 +135,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class IndexBuffer : GraphicsResource
     {
-        public Array Data;
-
         public IndexBuffer(GraphicsDevice device, int sizeInBytes, BufferUsage usage, IndexElementSize elementSize) { }
 
-        public void SetData<T>(T[] data)
-        {
-            Data = (T[])data.Clone();
-        }
+        public void SetData<T>(T[] data) { }
     }
 
     public struct VertexPositionColor
@@ -223,19 +183,13 @@ namespace Microsoft.Xna.Framework.Graphics
         public static int SizeInBytes { get { return 32; } }
     }
 
-    /// <summary>Holds the last value set, whatever its type.</summary>
     public class EffectParameter
     {
-        public object Value;
-
-        public void SetValue(bool value) { Value = value; }
-        public void SetValue(float value) { Value = value; }
-        public void SetValue(Vector2 value) { Value = value; }
-        public void SetValue(Vector3 value) { Value = value; }
-        public void SetValue(Vector4 value) { Value = value; }
-        public void SetValue(Matrix value) { Value = value; }
-        public void SetValue(Matrix[] value) { Value = value; }
-        public void SetValue(Texture value) { Value = value; }
+        public void SetValue(float value) { }
+        public void SetValue(Vector3 value) { }
+        public void SetValue(Vector4 value) { }
+        public void SetValue(Matrix value) { }
+        public void SetValue(Texture value) { }
     }
 
     /// <summary>Gives an item for any name asked for, made the first time that name is asked for.</summary>
@@ -319,7 +273,6 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private NamedCollection<ModelBone> bones = new NamedCollection<ModelBone>();
 
-        public string Name = "";
         public List<ModelMesh> Meshes = new List<ModelMesh>();
         public NamedCollection<ModelBone> Bones { get { return bones; } }
     }

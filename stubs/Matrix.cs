@@ -60,11 +60,6 @@ namespace Microsoft.Xna.Framework
             return m;
         }
 
-        public static Matrix CreateScale(float scale)
-        {
-            return CreateScale(new Vector3(scale));
-        }
-
         public static Matrix CreateScale(Vector3 scales)
         {
             Matrix m = Identity;
@@ -186,32 +181,5 @@ namespace Microsoft.Xna.Framework
             return r;
         }
 
-        public static bool operator ==(Matrix a, Matrix b)
-        {
-            return a.M11 == b.M11 && a.M12 == b.M12 && a.M13 == b.M13 && a.M14 == b.M14
-                && a.M21 == b.M21 && a.M22 == b.M22 && a.M23 == b.M23 && a.M24 == b.M24
-                && a.M31 == b.M31 && a.M32 == b.M32 && a.M33 == b.M33 && a.M34 == b.M34
-                && a.M41 == b.M41 && a.M42 == b.M42 && a.M43 == b.M43 && a.M44 == b.M44;
-        }
-
-        public static bool operator !=(Matrix a, Matrix b)
-        {
-            return !(a == b);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Matrix && this == (Matrix)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            HashCode h = new HashCode();
-            h.Add(M11); h.Add(M12); h.Add(M13); h.Add(M14);
-            h.Add(M21); h.Add(M22); h.Add(M23); h.Add(M24);
-            h.Add(M31); h.Add(M32); h.Add(M33); h.Add(M34);
-            h.Add(M41); h.Add(M42); h.Add(M43); h.Add(M44);
-            return h.ToHashCode();
-        }
     }
 }

@@ -19,24 +19,5 @@ namespace Microsoft.Xna.Framework
             Height = height;
         }
 
-        public static bool operator ==(Rectangle a, Rectangle b)
-        {
-            return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
-        }
-
-        public static bool operator !=(Rectangle a, Rectangle b)
-        {
-            return !(a == b);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Rectangle && this == (Rectangle)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return X ^ Y << 8 ^ Width << 16 ^ Height << 24;
-        }
     }
 }

@@ -4,6 +4,7 @@
 // standard output, one item a line, then a line "--".
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
@@ -14,10 +15,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SpriteFont
     {
-        public string Name = "";
     }
 
-    public class SpriteBatch : GraphicsResource
+    public class SpriteBatch
     {
         private static List<string> frame = new List<string>();
         private static List<string> printed = new List<string>();
@@ -27,7 +27,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public SpriteBatch(GraphicsDevice device) { }
 
-        public void Begin() { }
         public void Begin(SpriteBlendMode blendMode) { }
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
         public void End() { }
@@ -52,7 +51,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             LastFrame = frame;
             frame = new List<string>();
-            if (LastFrame.Count == printed.Count && LastFrame.TrueForAll(delegate (string item) { return item == printed[LastFrame.IndexOf(item)]; }))
+            if (LastFrame.SequenceEqual(printed))
                 return;
             printed = LastFrame;
             foreach (string item in printed)

@@ -25,49 +25,9 @@ namespace Microsoft.Xna.Framework
             return (float)Math.Sqrt(X * X + Y * Y);
         }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.X + b.X, a.Y + b.Y);
-        }
-
         public static Vector2 operator -(Vector2 a, Vector2 b)
         {
             return new Vector2(a.X - b.X, a.Y - b.Y);
-        }
-
-        public static Vector2 operator -(Vector2 v)
-        {
-            return new Vector2(-v.X, -v.Y);
-        }
-
-        public static Vector2 operator *(Vector2 v, float s)
-        {
-            return new Vector2(v.X * s, v.Y * s);
-        }
-
-        public static Vector2 operator *(float s, Vector2 v)
-        {
-            return new Vector2(v.X * s, v.Y * s);
-        }
-
-        public static bool operator ==(Vector2 a, Vector2 b)
-        {
-            return a.X == b.X && a.Y == b.Y;
-        }
-
-        public static bool operator !=(Vector2 a, Vector2 b)
-        {
-            return !(a == b);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Vector2 && this == (Vector2)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return X.GetHashCode() * 397 ^ Y.GetHashCode();
         }
     }
 }

@@ -28,18 +28,11 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 One { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 Up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 UnitX { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 UnitY { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 UnitZ { get { return new Vector3(0f, 0f, 1f); } }
 
         public float Length()
         {
             return (float)Math.Sqrt(X * X + Y * Y + Z * Z);
-        }
-
-        public float LengthSquared()
-        {
-            return X * X + Y * Y + Z * Z;
         }
 
         public void Normalize()
@@ -80,11 +73,6 @@ namespace Microsoft.Xna.Framework
         public static float Dot(Vector3 a, Vector3 b)
         {
             return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        }
-
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (a - b).Length();
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)

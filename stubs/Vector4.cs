@@ -28,7 +28,6 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
-        public static Vector4 Zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
         public static Vector4 One { get { return new Vector4(1f, 1f, 1f, 1f); } }
 
         public static bool operator ==(Vector4 a, Vector4 b)
