@@ -88,7 +88,6 @@ namespace Spacewar
             if (shape != null)
                 shape.Update(time, elapsedTime);
 
-            // Indexed, because a child may hand items to this list while it is updated.
             for (int i = 0; i < Count; i++)
                 this[i].Update(time, elapsedTime);
 
