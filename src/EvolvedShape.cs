@@ -92,11 +92,14 @@ namespace Spacewar
         {
             Matrix view = turnoffViewMatrix ? Matrix.Identity : SpacewarGame.Camera.View;
             GameSettings.ShipLighting lights = SpacewarGame.Settings.ShipLights[(int)lighting];
+            // Each mesh is placed by its bone, so that the wing bones a fly turns move its wings.
+            Matrix[] transforms = new Matrix[model.Bones.Count];
+            model.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh mesh in model.Meshes)
             {
                 foreach (Effect effect in mesh.Effects)
                 {
-                    effect.Parameters["World"].SetValue(World);
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * World);
                     effect.Parameters["View"].SetValue(view);
                     effect.Parameters["Projection"].SetValue(SpacewarGame.Camera.Projection);
                     effect.Parameters["SkinTexture"].SetValue(skinTexture);

@@ -20,7 +20,6 @@ namespace Spacewar
         public Explosion(Game game, Vector3 position, int index, Vector3 size, Vector3 rotation)
             : base(game, new EvolvedShape(game, EvolvedShapes.Explosion, index, LightingType.InGame), position)
         {
-            this.size = size;
             this.scale = size;
             this.rotation = rotation;
         }

@@ -48,7 +48,7 @@ namespace Spacewar
                 sprites[i].Velocity += sprites[i].Acceleration * elapsed;
                 sprites[i].Position += sprites[i].Velocity * elapsed;
                 if (lifetime > 0)
-                    sprites[i].Color = new Color(255, 255, 255, Math.Max(0, sprites[i].Color.A - fade));
+                    sprites[i].Color = new Color(255, 255, 255, (byte)Math.Max(0, sprites[i].Color.A - fade));
             }
         }
 

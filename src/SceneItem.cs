@@ -50,7 +50,7 @@ namespace Spacewar
         public Vector3 Velocity { get { return velocity; } set { velocity = value; } }
         public Vector3 Acceleration { get { return acceleration; } set { acceleration = value; } }
         public float Radius { get { return radius; } set { radius = value; } }
-        public Shape ShapeItem { get { return shape; } set { shape = value; } }
+        public Shape ShapeItem { get { return shape; } }
         public Game GameInstance { get { return game; } }
         public SceneItem Parent { get { return parent; } set { parent = value; } }
 
@@ -86,7 +86,10 @@ namespace Spacewar
             }
 
             if (shape != null)
+            {
+                shape.World = PlacementMatrix();
                 shape.Update(time, elapsedTime);
+            }
 
             for (int i = 0; i < Count; i++)
                 this[i].Update(time, elapsedTime);
@@ -98,14 +101,23 @@ namespace Spacewar
         {
             if (shape != null)
             {
-                shape.World = Matrix.CreateTranslation(-center) * Matrix.CreateScale(scale)
-                    * Matrix.CreateRotationX(rotation.X) * Matrix.CreateRotationY(rotation.Y)
-                    * Matrix.CreateRotationZ(rotation.Z) * Matrix.CreateTranslation(position);
+                shape.World = PlacementMatrix();
                 shape.Render();
             }
 
             for (int i = 0; i < Count; i++)
                 this[i].Render();
+        }
+
+        /// <summary>
+        /// The shape's World: set in Update, so that an item can hand it on in the same frame,
+        /// and again in Render, since some items are moved after their Update.
+        /// </summary>
+        private Matrix PlacementMatrix()
+        {
+            return Matrix.CreateTranslation(-center) * Matrix.CreateScale(scale)
+                * Matrix.CreateRotationX(rotation.X) * Matrix.CreateRotationY(rotation.Y)
+                * Matrix.CreateRotationZ(rotation.Z) * Matrix.CreateTranslation(position);
         }
 
         public virtual void OnCreateDevice()

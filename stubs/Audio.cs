@@ -4,7 +4,7 @@ using System;
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum AudioStopOptions { AsAuthored, Immediate }
+    public enum AudioStopOptions { Immediate }
 
     public class AudioEngine : IDisposable
     {
@@ -46,7 +46,6 @@ namespace Microsoft.Xna.Framework.Audio
             this.name = name;
         }
 
-        public string Name { get { return name; } }
         public bool IsPlaying { get { return playing; } }
 
         public void Play()

@@ -1,7 +1,7 @@
-// Stand-in for XNA 3.1's Microsoft.Xna.Framework.Graphics.Color (kept in Microsoft.Xna.Framework here): only the members this game calls.
+// Stand-in for XNA 3.1's Microsoft.Xna.Framework.Graphics.Color: only the members this game calls.
 using System;
 
-namespace Microsoft.Xna.Framework
+namespace Microsoft.Xna.Framework.Graphics
 {
     [Serializable]
     public struct Color
@@ -11,12 +11,12 @@ namespace Microsoft.Xna.Framework
         private byte b;
         private byte a;
 
-        public Color(int r, int g, int b, int a)
+        public Color(byte r, byte g, byte b, byte a)
         {
-            this.r = (byte)Math.Clamp(r, 0, 255);
-            this.g = (byte)Math.Clamp(g, 0, 255);
-            this.b = (byte)Math.Clamp(b, 0, 255);
-            this.a = (byte)Math.Clamp(a, 0, 255);
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
         }
 
         public Color(Vector4 rgba)
@@ -27,9 +27,6 @@ namespace Microsoft.Xna.Framework
             a = (byte)Math.Round(Math.Clamp(rgba.W, 0f, 1f) * 255f);
         }
 
-        public byte R { get { return r; } }
-        public byte G { get { return g; } }
-        public byte B { get { return b; } }
         public byte A { get { return a; } }
 
         public static Color White { get { return new Color(255, 255, 255, 255); } }

@@ -28,8 +28,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedInGamer
     {
-        public string Gamertag;
-
         public static SignedInGamerCollection SignedInGamers = new SignedInGamerCollection();
     }
 

@@ -12,15 +12,15 @@ namespace Microsoft.Xna.Framework.Graphics
         GraphicsDevice GraphicsDevice { get; }
     }
 
-    public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
-    public enum BufferUsage { None, Points, WriteOnly }
-    public enum IndexElementSize { SixteenBits, ThirtyTwoBits }
-    public enum SurfaceFormat { Color, Vector2, Vector4, Single }
-    public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
-    public enum Blend { Zero, One, SourceAlpha, InverseSourceAlpha, DestinationAlpha, InverseDestinationAlpha }
-    public enum BlendFunction { Add, Subtract, ReverseSubtract, Min, Max }
-    public enum CompareFunction { Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color }
+    public enum PrimitiveType { PointList, TriangleList }
+    public enum BufferUsage { None, WriteOnly }
+    public enum IndexElementSize { SixteenBits }
+    public enum SurfaceFormat { Color, Vector2 }
+    public enum CullMode { None, CullCounterClockwiseFace }
+    public enum Blend { Zero, One, SourceAlpha, InverseSourceAlpha }
+    public enum BlendFunction { Add }
+    public enum CompareFunction { Greater, Always }
+    public enum VertexElementFormat { Single, Vector2, Vector3, Color }
     public enum VertexElementMethod { Default }
     public enum VertexElementUsage { Position, Color, TextureCoordinate, Normal, PointSize }
 
@@ -204,12 +204,16 @@ namespace Microsoft.Xna.Framework.Graphics
                 T item;
                 if (!items.TryGetValue(name, out item))
                 {
-                    item = new T();
+                    item = Create();
                     items.Add(name, item);
                 }
                 return item;
             }
         }
+
+        public int Count { get { return items.Count; } }
+
+        protected virtual T Create() { return new T(); }
 
         public IEnumerator<T> GetEnumerator() { return items.Values.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -245,6 +249,18 @@ namespace Microsoft.Xna.Framework.Graphics
     public class ModelBone
     {
         public Matrix Transform = Matrix.Identity;
+        public int Index;
+    }
+
+    /// <summary>Numbers its bones in the order they are first asked for.</summary>
+    public class ModelBoneCollection : NamedCollection<ModelBone>
+    {
+        protected override ModelBone Create()
+        {
+            ModelBone bone = new ModelBone();
+            bone.Index = Count;
+            return bone;
+        }
     }
 
     public class ModelMeshPart
@@ -255,6 +271,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public class ModelMesh
     {
         public List<ModelMeshPart> MeshParts = new List<ModelMeshPart>();
+        public ModelBone ParentBone;
 
         public IEnumerable<Effect> Effects
         {
@@ -268,12 +285,19 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Draw() { }
     }
 
-    /// <summary>A blank model: no meshes, and a bone for any name asked for.</summary>
+    /// <summary>A blank model: no meshes, and a bone for any name asked for, with no parent bone.</summary>
     public class Model
     {
-        private NamedCollection<ModelBone> bones = new NamedCollection<ModelBone>();
+        private ModelBoneCollection bones = new ModelBoneCollection();
 
         public List<ModelMesh> Meshes = new List<ModelMesh>();
-        public NamedCollection<ModelBone> Bones { get { return bones; } }
+        public ModelBoneCollection Bones { get { return bones; } }
+
+        /// <summary>A bone's absolute transform is its own, as no bone has a parent.</summary>
+        public void CopyAbsoluteBoneTransformsTo(Matrix[] destinationBoneTransforms)
+        {
+            foreach (ModelBone bone in bones)
+                destinationBoneTransforms[bone.Index] = bone.Transform;
+        }
     }
 }

@@ -83,27 +83,26 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadButtons
     {
-        public ButtonState A, B, X, Y, Start, Back, LeftShoulder, RightShoulder;
+        public ButtonState A, B, X, Start, Back;
     }
 
     public struct GamePadDPad
     {
-        public ButtonState Up, Down, Left, Right;
+        public ButtonState Up, Down;
     }
 
     public struct GamePadThumbSticks
     {
-        public Vector2 Left, Right;
+        public Vector2 Left;
     }
 
     public struct GamePadTriggers
     {
-        public float Left, Right;
+        public float Right;
     }
 
     public struct GamePadState
     {
-        public bool IsConnected;
         public GamePadButtons Buttons;
         public GamePadDPad DPad;
         public GamePadThumbSticks ThumbSticks;

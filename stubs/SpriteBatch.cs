@@ -8,10 +8,10 @@ using System.Linq;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public enum SpriteBlendMode { None, AlphaBlend, Additive }
-    public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
-    public enum SaveStateMode { None, SaveState }
-    public enum SpriteEffects { None, FlipHorizontally, FlipVertically }
+    public enum SpriteBlendMode { None, AlphaBlend }
+    public enum SpriteSortMode { Texture }
+    public enum SaveStateMode { None }
+    public enum SpriteEffects { None }
 
     public class SpriteFont
     {

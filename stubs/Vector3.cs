@@ -105,11 +105,6 @@ namespace Microsoft.Xna.Framework
             return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
         }
 
-        public static Vector3 operator /(Vector3 v, float s)
-        {
-            return new Vector3(v.X / s, v.Y / s, v.Z / s);
-        }
-
         public static bool operator ==(Vector3 a, Vector3 b)
         {
             return a.X == b.X && a.Y == b.Y && a.Z == b.Z;

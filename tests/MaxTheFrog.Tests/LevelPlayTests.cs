@@ -1,5 +1,6 @@
 using System.Linq;
 using Spacewar;
+using Xclna.Xna.Animation;
 using Xunit;
 
 namespace MaxTheFrog.Tests
@@ -25,7 +26,10 @@ namespace MaxTheFrog.Tests
         {
             SpacewarGame game = Play.StartLevel();
             Pearl aimed = (Pearl)Play.Chain(0)[0];
-            Play.Hold(game, "W", 30);
+            Play.Hold(game, "W", 1);
+            // The frog is drawn where this frame placed it.
+            Assert.Equal(SpacewarGame.ship1.ShapeItem.World, Play.Field<ModelAnimator>(SpacewarGame.ship1, "frogAnimator").World);
+            Play.Hold(game, "W", 29);
             Play.Hold(game, "W V", 1);
 
             Assert.Same(aimed, SpacewarGame.ship1.pearlAmmo);
