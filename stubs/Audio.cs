@@ -25,7 +25,7 @@ namespace Microsoft.Xna.Framework.Audio
 
         public Cue GetCue(string name)
         {
-            return new Cue(name);
+            return new Cue();
         }
 
         public void PlayCue(string name)
@@ -38,12 +38,10 @@ namespace Microsoft.Xna.Framework.Audio
 
     public class Cue
     {
-        private string name;
         private bool playing;
 
-        internal Cue(string name)
+        internal Cue()
         {
-            this.name = name;
         }
 
         public bool IsPlaying { get { return playing; } }
