@@ -79,11 +79,12 @@ namespace Spacewar
             #region Overloaded operators
             public static bool operator !=(SpriteVertex left, SpriteVertex right)
             {
-                return (left.GetHashCode() != right.GetHashCode());
+                return !(left == right);
             }
             public static bool operator ==(SpriteVertex left, SpriteVertex right)
             {
-                return (left.GetHashCode() == right.GetHashCode());
+                return (left.Position == right.Position && left.Color == right.Color &&
+                    left.Velocity == right.Velocity && left.Acceleration == right.Acceleration);
             }
             public override bool Equals(Object obj)
             {

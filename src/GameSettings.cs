@@ -161,9 +161,11 @@ namespace Spacewar
             // Throws if the file is missing or its XML does not fit GameSettings. The serializer
             // builds the object with the default constructor first, so any field absent from the
             // file keeps its initializer value above.
-            System.IO.Stream stream = System.IO.File.OpenRead(filename);
-            XmlSerializer serializer = new XmlSerializer(typeof(GameSettings));
-            return (GameSettings)serializer.Deserialize(stream);
+            using (System.IO.Stream stream = System.IO.File.OpenRead(filename))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(GameSettings));
+                return (GameSettings)serializer.Deserialize(stream);
+            }
         }
         /// <summary>
         /// The lights a shader is given: an ambient colour, one directional light and one point

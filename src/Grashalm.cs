@@ -326,7 +326,7 @@ namespace Spacewar
 
         protected void InitializeEffect()
         {
-            effect = SpacewarGame.ContentManager.Load<Effect>(SpacewarGame.Settings.MediaPath + @"shaders\grashalm");
+            effect = SpacewarGame.ContentManager.Load<Effect>(SpacewarGame.Settings.MediaPath + @"shaders\grashalm").Clone(GraphicsDevice);
 
             worldParam = effect.Parameters["world"];
             inverseWorldParam = effect.Parameters["inverseWorld"];
@@ -354,6 +354,7 @@ namespace Spacewar
             vertexBuffer.Dispose();
             indexBuffer.Dispose();
             effect.Dispose();
+            VertexPositionNormalTextureDeclaration.Dispose();
         }
 
         protected void CalculateNormals()

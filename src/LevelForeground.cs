@@ -44,7 +44,7 @@ namespace Spacewar {
       buffer.SetData<VertexPositionColor>( vertices );
 
 
-      effect = SpacewarGame.ContentManager.Load<Effect>( SpacewarGame.Settings.MediaPath + @"shaders\glare" );
+      effect = SpacewarGame.ContentManager.Load<Effect>( SpacewarGame.Settings.MediaPath + @"shaders\glare" ).Clone( graphicsDevice.GraphicsDevice );
       rawTextureParam = effect.Parameters[ "rawTexture" ];
       worldViewProjParam = effect.Parameters[ "WorldViewProj" ];
       Offset01Param = effect.Parameters[ "Offset01" ];
@@ -146,6 +146,10 @@ namespace Spacewar {
       if( effect != null ) {
         effect.Dispose();
         effect = null;
+      }
+      if( renderTarget != null ) {
+        renderTarget.Dispose();
+        renderTarget = null;
       }
       base.Dispose( all );
     }

@@ -283,6 +283,7 @@ namespace Spacewar
             base.Shutdown();
             // Pearls are deleted after base.Shutdown.
             clock.DeleteAllPearls();        //free rings on level end
+            renderTarget.Dispose();
         }
 
         public override GameState Update(TimeSpan time, TimeSpan elapsedTime) {

@@ -48,6 +48,7 @@ namespace Spacewar
         private double exitRecoveryTime;
         private bool invulnerable;
         public float vibrationEndTime = -1;
+        private PlayerIndex vibratingPlayer;
         private static Random random = new Random();
         private Vector3 direction;
         private SpriteBatch batch;
@@ -162,6 +163,7 @@ namespace Spacewar
         public void SetVibration(float left, float right, float timeSpan)
         {
             GamePad.SetVibration(player, left, right);
+            vibratingPlayer = player;
             vibrationEndTime = (float)time.TotalSeconds + timeSpan;
         }
         /// <summary>
@@ -174,6 +176,7 @@ namespace Spacewar
             direction.Z = inclinedShotFactor;
             direction.Normalize();
             GamePad.SetVibration(player, 0.8f, 0);
+            vibratingPlayer = player;
             vibrationEndTime = (float)time.TotalSeconds + 0.1f;
             if (pearlAmmo != null)
             {
@@ -254,9 +257,9 @@ namespace Spacewar
             // arm it, and it is cleared here once the game time passes it.
             if (vibrationEndTime > 0 && time.TotalSeconds >= vibrationEndTime)
             {
-                // This stops the pad selected above, which can differ from the pad that was
-                // started if control switched to another pad in between.
-                GamePad.SetVibration(player, 0, 0);
+                // This stops the pad that was started, even if control switched to another pad
+                // in between.
+                GamePad.SetVibration(vibratingPlayer, 0, 0);
                 vibrationEndTime = -1;
             }
 
@@ -745,7 +748,7 @@ namespace Spacewar
         /// </summary>
         public void Silence()
         {
-            GamePad.SetVibration(player, 0, 0);
+            GamePad.SetVibration(vibratingPlayer, 0, 0);
         }
 
         public override void OnCreateDevice()
@@ -760,7 +763,8 @@ namespace Spacewar
             // This builds an XNA GameTime from the last times Update stored, so Render must come
             // after at least one Update.
             GameTime GameTime = new GameTime(time, elapsedTime, time, elapsedTime);
-            frogAnimator.Draw(GameTime);
+            if (evolved)
+                frogAnimator.Draw(GameTime);
             base.Render();
         }
 

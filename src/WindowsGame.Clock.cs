@@ -888,13 +888,17 @@ namespace Spacewar
                     firstPearlIndex--;
 
                     // Loose pearls aiming at chains after the removed one must have their index
-                    // lowered to stay on the same chain.
+                    // lowered to stay on the same chain; those aiming at the removed one lose it.
                     for (int j = firstPearlIndex; j < this.Count; j++)
                     {
                         Pearl pearl = this[j] as Pearl;
-                        if (pearl != null && pearl.magneticChainIndex >= i)
+                        if (pearl != null && pearl.magneticChainIndex > i)
                         {
                             pearl.magneticChainIndex--;
+                        }
+                        else if (pearl != null && pearl.magneticChainIndex == i)
+                        {
+                            pearl.magneticChainIndex = -1;
                         }
                     }
 

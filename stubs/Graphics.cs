@@ -244,6 +244,13 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Begin() { }
         public void End() { }
         public void CommitChanges() { }
+
+        public Effect Clone(GraphicsDevice device)
+        {
+            Effect clone = new Effect();
+            clone.Name = Name;
+            return clone;
+        }
     }
 
     public class ModelBone
