@@ -194,38 +194,38 @@ namespace Spacewar
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 2)
                     {
-                        float ou2 = (((float)Math.Abs(angle) * 4 - addAngleM) % (MathHelper.Pi * 2f));
+                        float phase = (((float)Math.Abs(angle) * 4 - addAngleM) % (MathHelper.Pi * 2f));
 
-                        if (ou2 > Math.PI || ou2 < 0)
+                        if (phase > Math.PI || phase < 0)
                         {
-                            ou2 = MathHelper.TwoPi - (ou2 - MathHelper.Pi);
+                            phase = MathHelper.TwoPi - (phase - MathHelper.Pi);
                         }
 
-                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(ou2)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(ou2)), e.currentOffset.Z), startAngle + angle + MathHelper.PiOver2 + ou2);
+                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(phase)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(phase)), e.currentOffset.Z), startAngle + angle + MathHelper.PiOver2 + phase);
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 3)
                     {
-                        float ou2 = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 2f));
+                        float phase = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 2f));
 
-                        if (ou2 > MathHelper.TwoPi / 3f && ou2 < 2 * MathHelper.TwoPi / 3f)
-                            ou2 = MathHelper.TwoPi / 3f + ou2;
-                        else if (ou2 > 2 * MathHelper.TwoPi / 3f || ou2 < 0)
-                            ou2 = ou2 - MathHelper.TwoPi / 3f;
+                        if (phase > MathHelper.TwoPi / 3f && phase < 2 * MathHelper.TwoPi / 3f)
+                            phase = MathHelper.TwoPi / 3f + phase;
+                        else if (phase > 2 * MathHelper.TwoPi / 3f || phase < 0)
+                            phase = phase - MathHelper.TwoPi / 3f;
 
-                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(ou2 * 1.5f)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(ou2 * 1.5f)), e.currentOffset.Z), startAngle + angle + MathHelper.Pi + ou2);
+                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(phase * 1.5f)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(phase * 1.5f)), e.currentOffset.Z), startAngle + angle + MathHelper.Pi + phase);
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 4)
                     {
-                        float ou2 = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 4f));
+                        float phase = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 4f));
 
-                        if (ou2 > MathHelper.TwoPi / 3f && ou2 < 2 * MathHelper.TwoPi / 3f)
-                            ou2 = 2 * MathHelper.TwoPi / 3f - (ou2 - MathHelper.TwoPi / 3f);
-                        else if (ou2 > MathHelper.TwoPi && ou2 < 4 * MathHelper.TwoPi / 3f)
-                            ou2 = MathHelper.TwoPi / 3f - (ou2 - MathHelper.TwoPi);
-                        else if ((ou2 > 5 * MathHelper.TwoPi / 3f && ou2 < 2 * MathHelper.TwoPi) || ou2 < 0)
-                            ou2 = MathHelper.TwoPi - (ou2 - 5 * MathHelper.TwoPi / 3f);
+                        if (phase > MathHelper.TwoPi / 3f && phase < 2 * MathHelper.TwoPi / 3f)
+                            phase = 2 * MathHelper.TwoPi / 3f - (phase - MathHelper.TwoPi / 3f);
+                        else if (phase > MathHelper.TwoPi && phase < 4 * MathHelper.TwoPi / 3f)
+                            phase = MathHelper.TwoPi / 3f - (phase - MathHelper.TwoPi);
+                        else if ((phase > 5 * MathHelper.TwoPi / 3f && phase < 2 * MathHelper.TwoPi) || phase < 0)
+                            phase = MathHelper.TwoPi - (phase - 5 * MathHelper.TwoPi / 3f);
 
-                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(ou2 * 1.5f)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(ou2 * 1.5f)), e.currentOffset.Z), startAngle + angle + MathHelper.Pi + ou2);
+                        e.Position = oldPos + RotatePointOnZAxis(new Vector3(e.currentOffset.X * (float)Math.Abs(Math.Sin(phase * 1.5f)), e.currentOffset.Y * (float)Math.Abs(Math.Sin(phase * 1.5f)), e.currentOffset.Z), startAngle + angle + MathHelper.Pi + phase);
                     }
                     // The pearl is pushed back in depth while its angle is still growing toward
                     // offsetAngle, and this depth falls to zero once the angle is reached.

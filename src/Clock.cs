@@ -112,13 +112,13 @@ namespace Spacewar
         public int maxNumberPearls = 60;
         public static float angleIncrement = 0.3f;
         /// <summary>
-        /// Scalarmultiply of 2 vectors
+        /// Cross product of 2 vectors
         /// </summary>
         /// <param name="A">First vector A</param>
         /// <param name="B">Second vector B</param>
         /// <returns>Returns the normal vector A Kreuz B</returns>
 
-        public Vector3 ScalarMultiply(Vector3 A, Vector3 B)
+        public Vector3 CrossProduct(Vector3 A, Vector3 B)
         {
 
             Vector3 normal = new Vector3(0, 0, 0);

@@ -549,33 +549,33 @@ namespace Spacewar
             particles.OnCreateDevice();
         }
         /// <summary>
-        /// Maps a 2D vector to an angle in units of halfPi, with defaultAngle returned for the zero
-        /// vector. Axis cases: (0,+) gives 0, (-,0) gives halfPi/2, (0,-) gives halfPi, and (+,0)
-        /// gives 1.5 * halfPi. Example: (1,1) gives 2 * halfPi - atan(1), about 6.283 - 0.785 =
+        /// Maps a 2D vector to an angle in radians, with defaultAngle returned for the zero
+        /// vector. Axis cases: (0,+) gives 0, (-,0) gives pi/2, (0,-) gives pi, and (+,0)
+        /// gives 1.5 * pi. Example: (1,1) gives 2 * pi - atan(1), about 6.283 - 0.785 =
         /// 5.498.
         /// </summary>
         public float AngleFromVector(Vector2 inputVector, float defaultAngle) {
             float result = 0;
-            float halfPi = 3.14159f;
+            float pi = 3.14159f;
             // The axis cases are handled separately so the divisions below never divide by zero.
             if (inputVector.Y == 0 && inputVector.X == 0) {
                 result = defaultAngle;
             } else if (inputVector.X == 0 && inputVector.Y > 0) {
                 result = 0;
             } else if (inputVector.X == 0 && inputVector.Y < 0) {
-                result = halfPi;
+                result = pi;
             } else if (inputVector.Y == 0 && inputVector.X > 0) {
-                result = halfPi * 3.0f / 2.0f;
+                result = pi * 3.0f / 2.0f;
             } else if (inputVector.Y == 0 && inputVector.X < 0) {
-                result = halfPi / 2.0f;
+                result = pi / 2.0f;
             } else if (inputVector.Y > 0 && inputVector.X > 0) {
-                result = 2.0f * halfPi - (float)Math.Atan(inputVector.X / inputVector.Y);
+                result = 2.0f * pi - (float)Math.Atan(inputVector.X / inputVector.Y);
             } else if (inputVector.Y < 0 && inputVector.X > 0) {
-                result = 3.0f / 2.0f * halfPi - (float)Math.Atan(-inputVector.Y / inputVector.X);
+                result = 3.0f / 2.0f * pi - (float)Math.Atan(-inputVector.Y / inputVector.X);
             } else if (inputVector.Y < 0 && inputVector.X < 0) {
-                result = halfPi - (float)Math.Atan(-inputVector.X / -inputVector.Y);
+                result = pi - (float)Math.Atan(-inputVector.X / -inputVector.Y);
             } else if (inputVector.Y > 0 && inputVector.X < 0) {
-                result = halfPi / 2.0f - (float)Math.Atan(inputVector.Y / -inputVector.X);
+                result = pi / 2.0f - (float)Math.Atan(inputVector.Y / -inputVector.X);
             }
             return result;
         }

@@ -296,11 +296,11 @@ namespace Spacewar
 
             // The fallback here is -1 instead of the current rotation, so a result of -1 marks "no
             // new stick information" and AngleLeftStick keeps its last value.
-            float AngleRightStick = AngleFromVector(
+            float stickAngle = AngleFromVector(
                 new Vector2(XInputHelper.GamePads[player].ThumbStickLeftX,
                     XInputHelper.GamePads[player].ThumbStickLeftY), -1);
-            if (AngleRightStick != -1) // update the movement direction only if it is
-                AngleLeftStick = AngleRightStick; // a new stick information
+            if (stickAngle != -1) // update the movement direction only if it is
+                AngleLeftStick = stickAngle; // a new stick information
 
             // The stick amplitude is the length of the left stick vector. Pushed fully on a
             // diagonal it can exceed 1 (for example, (1,1) gives about 1.41), so later uses clamp
@@ -366,20 +366,20 @@ namespace Spacewar
                 // 981 units/s². Gaps of 5 or less snap straight to rest.
                 if (gravityDirection.Length() > 5)
                 {
-                    float gravityDirectionMinusAcceleration = gravityDirection.Length();
+                    float gravityDirectionLength = gravityDirection.Length();
                     gravityDirection.Normalize();
                     pearlAmmo.velocity += Vector3.Multiply(gravityDirection, 981 * (float)elapsedTime.TotalSeconds);
-                    Vector3 toung0 = Vector3.Multiply(pearlAmmo.velocity, (float)elapsedTime.TotalSeconds);
+                    Vector3 step = Vector3.Multiply(pearlAmmo.velocity, (float)elapsedTime.TotalSeconds);
                     // When this frame's step would overshoot the remaining gap, the pearl snaps to
                     // rest and its velocity is zeroed, so it never oscillates past the rest point.
-                    if (toung0.Length() > gravityDirectionMinusAcceleration)
+                    if (step.Length() > gravityDirectionLength)
                     {
                         pearlAmmo.velocity = new Vector3(0, 0, 0);
                         pearlAmmo.currentOffset = pearlAmmo.offset;
                         lengthScale = 0;
                     }
                     else
-                        pearlAmmo.currentOffset -= toung0;
+                        pearlAmmo.currentOffset -= step;
                 }
                 else
                 {
@@ -762,9 +762,9 @@ namespace Spacewar
         {
             // This builds an XNA GameTime from the last times Update stored, so Render must come
             // after at least one Update.
-            GameTime GameTime = new GameTime(time, elapsedTime, time, elapsedTime);
+            GameTime gameTime = new GameTime(time, elapsedTime, time, elapsedTime);
             if (evolved)
-                frogAnimator.Draw(GameTime);
+                frogAnimator.Draw(gameTime);
             base.Render();
         }
 

@@ -33,25 +33,25 @@ namespace Spacewar
         public float AngleFromVector(Vector2 inputVector, float defaultAngle)
         {
             float result = 0;
-            float halfPi = 3.14159f;
+            float pi = 3.14159f;
             if (inputVector.Y == 0 && inputVector.X == 0)
                 result = defaultAngle;
             else if (inputVector.X == 0 && inputVector.Y > 0)
                 result = 0;
             else if (inputVector.X == 0 && inputVector.Y < 0)
-                result = halfPi;
+                result = pi;
             else if (inputVector.Y == 0 && inputVector.X > 0)
-                result = halfPi * 3.0f / 2.0f;
+                result = pi * 3.0f / 2.0f;
             else if (inputVector.Y == 0 && inputVector.X < 0)
-                result = halfPi / 2.0f;
+                result = pi / 2.0f;
             else if (inputVector.Y > 0 && inputVector.X > 0)
-                result = 2.0f * halfPi - (float)Math.Atan(inputVector.X / inputVector.Y);
+                result = 2.0f * pi - (float)Math.Atan(inputVector.X / inputVector.Y);
             else if (inputVector.Y < 0 && inputVector.X > 0)
-                result = 3.0f / 2.0f * halfPi - (float)Math.Atan(-inputVector.Y / inputVector.X);
+                result = 3.0f / 2.0f * pi - (float)Math.Atan(-inputVector.Y / inputVector.X);
             else if (inputVector.Y < 0 && inputVector.X < 0)
-                result = halfPi - (float)Math.Atan(-inputVector.X / -inputVector.Y);
+                result = pi - (float)Math.Atan(-inputVector.X / -inputVector.Y);
             else if (inputVector.Y > 0 && inputVector.X < 0)
-                result = halfPi / 2.0f - (float)Math.Atan(inputVector.Y / -inputVector.X);
+                result = pi / 2.0f - (float)Math.Atan(inputVector.Y / -inputVector.X);
             return result;
         }
 
