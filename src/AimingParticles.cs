@@ -297,7 +297,7 @@ namespace Spacewar
             localCenter.Z = maxZ + h;
             
             // 70 circle sprites, so each step is 2π/70 ≈ 0.09 rad, about 5.1 degrees.
-            float angle = ((float)Math.PI * 2) / (float)(m_sprites.Length - 20);
+            float angle = ((float)Math.PI * 2) / (m_sprites.Length - 20);
             
             for (int j = 20; j < m_sprites.Length; j++)
             {
@@ -399,10 +399,7 @@ namespace Spacewar
         /// </summary>
         public Vector3 RotatePointOnZAxis(Vector3 point, float angle)
         {
-            Matrix rot = Matrix.CreateRotationZ(angle);
-
-            Vector3 result = Vector3.Transform(point, rot);
-            return result;
+            return Vector3.Transform(point, Matrix.CreateRotationZ(angle));
         }
 
         

@@ -64,7 +64,7 @@ namespace Spacewar
         public Vector3 offset;
         public bool captureDisplay = false;
         
-        private global::Spacewar.SpacewarSceneItem.pearlAssignDelegat pearlAssigner;
+        private SpacewarSceneItem.pearlAssignDelegat pearlAssigner;
 
         /// <summary>
         /// Starting colours are redrawn until no colour appears more than twice in a row, so a new
@@ -194,7 +194,7 @@ namespace Spacewar
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 2)
                     {
-                        float phase = (((float)Math.Abs(angle) * 4 - addAngleM) % (MathHelper.Pi * 2f));
+                        float phase = ((Math.Abs(angle) * 4 - addAngleM) % (MathHelper.Pi * 2f));
 
                         if (phase > Math.PI || phase < 0)
                         {
@@ -205,7 +205,7 @@ namespace Spacewar
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 3)
                     {
-                        float phase = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 2f));
+                        float phase = ((Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 2f));
 
                         if (phase > MathHelper.TwoPi / 3f && phase < 2 * MathHelper.TwoPi / 3f)
                             phase = MathHelper.TwoPi / 3f + phase;
@@ -216,7 +216,7 @@ namespace Spacewar
                     }
                     else if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 4)
                     {
-                        float phase = (((float)Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 4f));
+                        float phase = ((Math.Abs(angle) * 3 - addAngleM) % (MathHelper.Pi * 4f));
 
                         if (phase > MathHelper.TwoPi / 3f && phase < 2 * MathHelper.TwoPi / 3f)
                             phase = 2 * MathHelper.TwoPi / 3f - (phase - MathHelper.TwoPi / 3f);
@@ -348,7 +348,7 @@ namespace Spacewar
                             }
                             else
                             {
-                                (this[i] as Pearl).currentOffset = Vector3.Multiply((this[i] as Pearl).offset, (float)lastCount);
+                                (this[i] as Pearl).currentOffset = Vector3.Multiply((this[i] as Pearl).offset, lastCount);
                             }
                             (this[i] as Pearl).isExplodable = false;
                         }

@@ -342,10 +342,10 @@ namespace Spacewar
             base.Update(time, elapsedTime);
             // Scale is the ship's distance from the centre measured in units of 1.5 chain
             // spacings. It blends the tongue slope between the inner and outer aiming geometry.
-            float scale = (float)ship1.Position.Length() / (ship1.elementDistances * 1.5f);
+            float scale = ship1.Position.Length() / (ship1.elementDistances * 1.5f);
             if (SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].Pattern == 0)
             {
-                inclinedShotFactor = chainOffset.Z / (chainOffset.Y - (scale * (float)ship1.Position.Length() + (1 - scale) * 8 * elementDistances)); // for elements of equal size
+                inclinedShotFactor = chainOffset.Z / (chainOffset.Y - (scale * ship1.Position.Length() + (1 - scale) * 8 * elementDistances)); // for elements of equal size
             }
             else
             {
@@ -942,7 +942,7 @@ namespace Spacewar
                 {
                     // The angular gap is folded into 0..π. With one chain left the gap is the full
                     // circle, so the new chain lands opposite.
-                    startAngleGap = (float)Math.Abs(((Chain)this[index]).StartAngle - ((Chain)this[helpIndex]).StartAngle);
+                    startAngleGap = Math.Abs(((Chain)this[index]).StartAngle - ((Chain)this[helpIndex]).StartAngle);
                     if (startAngleGap > Math.PI)
                     {
                         startAngleGap = (float)(2 * Math.PI - startAngleGap);
@@ -960,7 +960,7 @@ namespace Spacewar
 
                 ((Chain)this[removedChainIndex[0]]).Angle = ((Chain)this[helpIndex]).Angle;
 
-                ship1.InsertChainAngle(removedChainIndex[0], (float)(startAngle + ((Chain)this[helpIndex]).Angle));
+                ship1.InsertChainAngle(removedChainIndex[0], startAngle + ((Chain)this[helpIndex]).Angle);
 
                 Sound.PlayCue(Sounds.Respawn);
 
@@ -1301,15 +1301,15 @@ namespace Spacewar
             int times;
             if (oldChainCount % 2 == 1)
             {
-                times = (int)((oldChainCount - 1) / 2);
+                times = (oldChainCount - 1) / 2;
             }
             else if (insert)
             {
-                times = (int)((oldChainCount) / 2);
+                times = oldChainCount / 2;
             }
             else
             {
-                times = (int)((oldChainCount - 2) / 2);
+                times = (oldChainCount - 2) / 2;
             }
 
             float posNeg = 1;

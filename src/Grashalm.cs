@@ -411,7 +411,7 @@ namespace Spacewar
 
         protected Vector3 CrossProduct(Vector3 v1, Vector3 v2)
         {
-            return new Vector3(0, 0, 0) { X = v1.Y * v2.Z - v1.Z * v2.Y, Y = v1.Z * v2.X - v1.X * v2.Z, Z = v1.X * v2.Y - v1.Y * v2.X };
+            return new Vector3(v1.Y * v2.Z - v1.Z * v2.Y, v1.Z * v2.X - v1.X * v2.Z, v1.X * v2.Y - v1.Y * v2.X);
         }
 
         public override void Render()
@@ -444,9 +444,7 @@ namespace Spacewar
 
         public Vector3 RotatePointOnZAxis(Vector3 point, float angle)
         {
-             Matrix m = Matrix.CreateRotationZ(angle); 
-             Vector3 n = Vector3.Transform(point, m);
-             return n;
+            return Vector3.Transform(point, Matrix.CreateRotationZ(angle));
         }
     }
 }

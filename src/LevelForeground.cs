@@ -100,8 +100,8 @@ namespace Spacewar {
         gd.SetRenderTarget( 0, renderTarget );
         // Offsets are measured in texels of the full window, not of the small target. With a width
         // of 1280 and i = 3, the u offset is 3/1280 ≈ 0.0023.
-        float tu = 1.0f / (float) SpacewarGame.preferredWindowWidth;
-        float tv = 1.0f / (float) SpacewarGame.preferredWindowHeight;
+        float tu = 1.0f / SpacewarGame.preferredWindowWidth;
+        float tv = 1.0f / SpacewarGame.preferredWindowHeight;
         effect.Techniques[ 0 ].Passes[ 1 ].Begin();
         // These are four diagonal samples scaled by i. Pass 1 reuses the WorldViewProj committed
         // in the copy pass.

@@ -517,8 +517,8 @@ namespace Spacewar
             Font.Draw(FontStyle.GameCountDown, SpacewarGame.preferredWindowWidth * 460/1280, SpacewarGame.preferredWindowHeight * 40/720, string.Format("{00:0}       {01:0}", clock.numberPearlsCreated, clock.maxNumberPearls * SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].WinRatio), new Vector4(1, 1, 1, 1), 1);
             // The caught counter and its label turn green once caughtPearls reaches the floor of
             // the needed count.
-            Font.Draw(FontStyle.GameCountDown, SpacewarGame.preferredWindowWidth * 615/1280, SpacewarGame.preferredWindowHeight * 40/720, string.Format("{00:0}", clock.caughtPearls), (clock.caughtPearls >= Math.Floor((double)((clock.maxNumberPearls * SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].WinRatio)))) ? new Vector4(0, 1, 0, 1) : new Vector4(1, 1, 1, 1), 1);
-            Font.Draw(FontStyle.Hobo, SpacewarGame.preferredWindowWidth * 592/1280, SpacewarGame.preferredWindowHeight * 35/720, "CAUGHT", (clock.caughtPearls >= Math.Floor((double)((clock.maxNumberPearls * SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].WinRatio)))) ? new Vector4(0, 1, 0, 1) : new Vector4(1, 1, 1, 1), 0.3f);
+            Font.Draw(FontStyle.GameCountDown, SpacewarGame.preferredWindowWidth * 615/1280, SpacewarGame.preferredWindowHeight * 40/720, string.Format("{00:0}", clock.caughtPearls), (clock.caughtPearls >= Math.Floor(clock.maxNumberPearls * SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].WinRatio)) ? new Vector4(0, 1, 0, 1) : new Vector4(1, 1, 1, 1), 1);
+            Font.Draw(FontStyle.Hobo, SpacewarGame.preferredWindowWidth * 592/1280, SpacewarGame.preferredWindowHeight * 35/720, "CAUGHT", (clock.caughtPearls >= Math.Floor(clock.maxNumberPearls * SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].WinRatio)) ? new Vector4(0, 1, 0, 1) : new Vector4(1, 1, 1, 1), 0.3f);
             if (SpacewarGame.Paused) {
                 // backToMain swaps the pause text for the quit confirmation.
                 if (SpacewarGame.backToMain) {
@@ -584,9 +584,7 @@ namespace Spacewar
         /// gives about (-1,0,0).
         /// </summary>
         public Vector3 RotatePointOnZAxis(Vector3 point, float angle) {
-            Matrix rotation = Matrix.CreateRotationZ(angle);
-            Vector3 v = Vector3.Transform(point, rotation);
-            return v;
+            return Vector3.Transform(point, Matrix.CreateRotationZ(angle));
         }
     }
 }

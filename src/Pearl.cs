@@ -311,9 +311,8 @@ namespace Spacewar
                             {
                                 //Pearl in the magnetic field of another pearl
                                 direction = magneticPearl.Position - Position;
-                                Vector3 v = Position;
                                 //If the length of the moving pearl is grater than target magnetic pearl then bind them..
-                                if (v.Length() > magneticPearl.Position.Length())
+                                if (Position.Length() > magneticPearl.Position.Length())
                                 {
                                     acceleration = new Vector3(0, 0, 0);
                                     velocity = new Vector3(0, 0, 0);
@@ -333,10 +332,9 @@ namespace Spacewar
 
 
 
-                        Vector3 accelerationtmp = Vector3.Multiply(Vector3.Normalize(direction), (float)gravity);
                         // Acceleration builds up over sub-steps and frames and is cleared only
                         // when the pearl binds to a chain.
-                        acceleration += accelerationtmp;
+                        acceleration += Vector3.Multiply(Vector3.Normalize(direction), (float)gravity);
 
                         //Dynamic velocity simulation
                         velocity += Vector3.Multiply(acceleration, elapsed);

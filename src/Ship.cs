@@ -71,7 +71,7 @@ namespace Spacewar
             radius = 40f;
             scale = new Vector3(0.45f);
 
-            rotation = new Vector3(0, 0, (float)MathHelper.ToRadians(180));
+            rotation = new Vector3(0, 0, MathHelper.ToRadians(180));
             direction = new Vector3
             (
                 (float)-Math.Sin(Rotation.Z),
@@ -284,10 +284,9 @@ namespace Spacewar
             rotationDeltas.Add(delta);
             foreach (float delta2 in rotationDeltas)
             {
-                float delta3 = (float)delta2;
-                rotationAmplitude += delta3;
+                rotationAmplitude += delta2;
             }
-            rotationAmplitude /= (float)rotationDeltas.Count;
+            rotationAmplitude /= rotationDeltas.Count;
             // Set the left stick angle into the rotation.
             rotation.Z = newAngleLeftStick;
 
@@ -315,10 +314,9 @@ namespace Spacewar
             stickAmplitudeDeltas.Add(newStickAmplitude - stickAmplitude);
             foreach (float delta2 in stickAmplitudeDeltas)
             {
-                float delta3 = (float)delta2;
-                bendVelocity += delta3;
+                bendVelocity += delta2;
             }
-            bendVelocity /= (float)stickAmplitudeDeltas.Count;
+            bendVelocity /= stickAmplitudeDeltas.Count;
 
             // While the amplitude is locked, stickAmplitude keeps its old value and the bend rate
             // is forced to 0. The delta window still records the new sample.
@@ -334,10 +332,9 @@ namespace Spacewar
             stickAmplitudes.Add(stickAmplitude);
             foreach (float delta2 in stickAmplitudes)
             {
-                float delta3 = (float)delta2;
-                bendAmountModifier += delta3;
+                bendAmountModifier += delta2;
             }
-            bendAmountModifier /= (float)stickAmplitudes.Count;
+            bendAmountModifier /= stickAmplitudes.Count;
 
             // The body is pushed out from its anchor along the joint vector, scaled by up to 1.5
             // times the stick amplitude and turned by the gap between the movement and facing
@@ -649,8 +646,7 @@ namespace Spacewar
             {
                 foreach (float angle in chainAngles)
                 {
-                    float thisAngle = (float)angle;
-                    float distance = thisAngle - rotation.Z;
+                    float distance = angle - rotation.Z;
                     if (distance > pi)
                         distance -= 2 * pi;
                     if (distance < -pi)
