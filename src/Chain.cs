@@ -126,7 +126,7 @@ namespace Spacewar
 
             // Ticks are 100 ns units, so dividing by 10,000,000 gives seconds. For example,
             // 166,667 ticks come to about 0.0167 s.
-            float timeDifference = (float)elapsedTime.Ticks / (float)10000000;
+            float timeDifference = (float)elapsedTime.Ticks / TimeSpan.TicksPerSecond;
 
             position = center + RotatePointOnZAxis(position, angleIncrement * timeDifference);
             angle += angleIncrement * timeDifference;

@@ -79,8 +79,7 @@ namespace Spacewar
         private Chain capturedPearls;
 
         /// <summary>
-        /// A value of zero means unscheduled. Times here and elsewhere are in seconds, derived from
-        /// TimeSpan ticks, where there are 10,000,000 ticks per second.
+        /// A value of zero means unscheduled. Times here and elsewhere are in seconds of game time.
         /// </summary>
         private float directionChangAtTime = 0;
 
@@ -910,7 +909,7 @@ namespace Spacewar
                     }
 
 
-                    this.addChainAtTime = (float)(time.Ticks / 10000000.0) + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainTimeDelay;
+                    this.addChainAtTime = (float)time.TotalSeconds + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainTimeDelay;
 
                     // Re-examines index i, because the next chain has moved down into it.
                     i--;
@@ -922,7 +921,7 @@ namespace Spacewar
             // Respawn puts a chain back at the most recently vacated index, with its angle halfway
             // between the chain before it and the one at that index. It never happens once all
             // chains are gone.
-            if (chainCount > 0 && removedChainIndex.Count > 0 && (float)(time.Ticks / 10000000.0) > addChainAtTime && SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainFlyCount > 0)
+            if (chainCount > 0 && removedChainIndex.Count > 0 && (float)time.TotalSeconds > addChainAtTime && SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainFlyCount > 0)
             {
                 int index = removedChainIndex[0];
                 int helpIndex = removedChainIndex[0] - 1;
@@ -993,7 +992,7 @@ namespace Spacewar
 
                 if (removedChainIndex.Count > 0)
                 {
-                    this.addChainAtTime = (float)(time.Ticks / 10000000.0) + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainTimeDelay;
+                    this.addChainAtTime = (float)time.TotalSeconds + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].RespawnChainTimeDelay;
                 }
             }
 
@@ -1031,10 +1030,10 @@ namespace Spacewar
                 {
                     // The first reversal comes 5 s later than the regular interval. random.Next(n)
                     // adds 0..n-1 whole seconds.
-                    directionChangAtTime = (float)(time.Ticks / 10000000.0) + 5 + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].KeepDirectionIntervall + random.Next(SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].DirectionChangeIntervall);
+                    directionChangAtTime = (float)time.TotalSeconds + 5 + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].KeepDirectionIntervall + random.Next(SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].DirectionChangeIntervall);
                 }
 
-                if ((float)(time.Ticks / 10000000.0) > directionChangAtTime)
+                if ((float)time.TotalSeconds > directionChangAtTime)
                 {
                     // The reversal is shared: the static increment flips and is pushed to every
                     // chain.
@@ -1044,7 +1043,7 @@ namespace Spacewar
                         ((Chain)this[i]).angleIncrement = angleIncrement;
                     }
 
-                    directionChangAtTime = (float)(time.Ticks / 10000000.0) + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].KeepDirectionIntervall + random.Next(SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].DirectionChangeIntervall);
+                    directionChangAtTime = (float)time.TotalSeconds + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].KeepDirectionIntervall + random.Next(SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].DirectionChangeIntervall);
 
                 }
             }
@@ -1052,13 +1051,13 @@ namespace Spacewar
             //add pearl every X seconds
             if (newPearlAddedAtTime == 0)
             {
-                newPearlAddedAtTime = (float)(time.Ticks / 10000000.0) + 5f;
+                newPearlAddedAtTime = (float)time.TotalSeconds + 5f;
             }
-            if ((float)(time.Ticks / 10000000.0) > newPearlAddedAtTime && minChainIndex.Count > 0 && this.Count > 0 && this.numberPearlsCreated < this.maxNumberPearls)
+            if ((float)time.TotalSeconds > newPearlAddedAtTime && minChainIndex.Count > 0 && this.Count > 0 && this.numberPearlsCreated < this.maxNumberPearls)
             {
                 numberPearlsCreated++;
 
-                newPearlAddedAtTime = (float)(time.Ticks / 10000000.0) + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].FlyGenerationTimeDelay;
+                newPearlAddedAtTime = (float)time.TotalSeconds + SpacewarGame.GameSettings.Levels[SpacewarGame.GameLevel - 1].FlyGenerationTimeDelay;
 
                 // Only the first five flies start a sound, which keeps the cue list capped
                 // alongside the scheduler above.

@@ -233,7 +233,7 @@ namespace Spacewar {
       float offset;
       // This is twice the seconds since the last selection, so a slide lasts 0.5 s. After 0.25 s,
       // deltat is 0.5, time02 = sin(π/4) ≈ 0.71 and offset ≈ 0.29.
-      float deltat = 2 * (float) ( time - selectTime ).Ticks / 10000000.0f;
+      float deltat = 2 * (float) ( time - selectTime ).Ticks / TimeSpan.TicksPerSecond;
       float time02;
       if( deltat >= 1.0f ) {
         offset = 0;
